@@ -1,0 +1,126 @@
+using System;
+using System.Net;
+using System.Collections.Specialized;
+
+namespace RendaRen
+{
+    /// <summary>
+    /// The public contract of RendaRen for a COM caller. The message classes are internal, so
+    /// objects cross it as JSON text or by index.
+    /// </summary>
+    public interface IMelbeRioInterface
+    {
+        string GetCurWebClientCurl();
+        string WebClientGetLastError();
+        string PrepareWebClient(string Content_Type);
+        string PrepareWebClientWithAut(string Content_Type);
+        string PrepareWithAutAndPost(string Content_Type, string sURL, string json);
+        void WebClientAddHeader(string sHeader,string sValue);
+        void WebClientAddQueryString(string sName, string sValue);
+        string GetLastWebURL();
+        string GetLastWebJSON();
+        string GetLastWebResult();
+        string GetLastCurl();
+        int SetWraperConfig(bool UseWraper,string sWraperURL);
+        void SetParameters(string BaseURL, string username,string password,string mobile,int cid,string clientId,string clinetSecret,string workstationid);
+        string WebClientWraperUploadString(WebHeaderCollection hdr, NameValueCollection qry, string sURL, string ContentType, string json, string sAction);
+        string WebClientDownloaString(string sURL);
+        string WebClientUploadString(string sURL, string json);
+        string Auth_SendOtp(string sURL);
+        string Auth_VerifyOtp(string sURL,string answer,string requestId);
+        int SetTokenInfo(string sTokenJSON);
+        string Auth_login(string sURL);
+        string Auth_Confirm(string sURL,string answer);
+        string Auth_GetCaptcha(string sURL);
+        string VerifyCaptcha(string sURL,string answer);
+        string GetCurAccessToken();
+        string GetCurTokenSessionId();
+        string GetCurTokenRequestId();
+        string Auth_GetToken(string sURL);
+        string Eligible(string sURL,string nationalNumber);
+        int Eligible_GetDiseasesCount();
+        string Eligible_GetDiseasesItem(int Idx);
+        string Eligible_GetDiseasesItemDes(int Idx);
+        string Eligible_GetDiseasesAllDes(string seperator);
+        int SaveEligibleResultImage(string sFileName);
+        System.Drawing.Bitmap GetEligibleResultImage();
+        int IsCapchaResult();
+        int SaveCapchaResultImage(string sFileName);
+        System.Drawing.Bitmap GetCapchaResultImage();
+        string technicalManagerList(string sURL);
+        int technicalManagerListRes_GetDataCount();
+        string technicalManagerListRes_GetDataItem(int Idx);
+        string getPrescribeItemsList(string sURL,string nationalNumber,string trackingCode, string type, string orderType);
+        string getPrescribeItemsList_GetData();
+        int getPrescribeItemsList_GetDetailCount();
+        string getPrescribeItemsList_GetDetailItem(int ItemIdx);
+        int getPrescribeItemsList_DetailItem_GetBulkCount(int ItemIdx);
+        string getPrescribeItemsList_DetailItem_GetBulkData(int ItemIdx,int BulkIdx);
+        string registerInitialPrescription(string sURL, string nationalNumber, string trackingCode, string nomedicalSystem, string medicalSystemType, string noTechnicalManager, int noTechnicalManagerType, string mobile);
+        string registerInitialPrescription_Prepare(int DetailCount);
+        string registerInitialPrescription_Add2List(int Idx, string prescribeServiceUuid, string terminology, int type, string code, int count, int prescribeCount, string consumption, string consumptionInstruction, string description, int bulkId, int emergency, int orderType, string otc, long deliveredDate);
+        int registerInitialPrescriptionRes_GetDataCount();
+        string registerInitialPrescriptionRes_GetDataItem(int ItemIdx);
+        int registerInitialPrescriptionRes_GetDataItemMessageCount(int ItemIdx);
+        string registerInitialPrescriptionRes_GetDataItemMessageItem(int ItemIdx,int MsgIdx);
+        string registerInitialPrescriptionRes_GetDataItemMessages(int ItemIdx,string Seperator);
+        string registerInitialPaperPrescription(string sURL, string nationalNumber, string nomedicalSystem, int medicalSystemType, string noTechnicalManager, int noTechnicalManagerType, string mobile, long prescribeDate, int specialty);
+        string registerInitialPaperPrescription_Prepare(int DetailCount);
+        string registerInitialPaperPrescription_Add2List(int Idx, int type, string code, int count, int prescribeCount, string consumption, string consumptionInstruction, string description, int bulkId, int emergency, int orderType, int otc, long deliveredDate);
+        int registerInitialPaperPrescriptionRes_GetDataCount();
+        string registerInitialPaperPrescriptionRes_GetDataItem(int ItemIdx);
+        string registerInitialPaperPrescriptionRes_GetDataItemMessages(int ItemIdx, string Seperator);
+        string confirmPrescriptionPresentation(string sURL,string nationalNumber,string prescriptionUuid, string referringCode);
+        int confirmPrescriptionPresentation_GetDataCount();
+        string confirmPrescriptionPresentation_GetDataItem(int ItemIdx);
+        string deletePrescription(string sURL, string nationalNumber, string trackingCode);
+        string inquiryAuthenticity(string sURL, string code, string barcode,string count, string nationalNumber, string presentationUuid);
+        string deleteAuthenticity(string sURL,string barcode,string prescribeServiceUuid);
+        string deleteAuthenticity2(string sURL, string code,string barcode, string count, string nationalNumber,string presentationUuid,string prescribeServiceUuid);
+        string convertByTerminology(string sURL, string code, string source, string target);
+        int convertByTerminologyRes_GetDataCount();
+        string convertByTerminologyRes_GetDataItem(int ItemIdx);
+        string printPresentation(string sURL, string nationalNumber, string trackingCode, string tajvizType, string sFileName);
+        string editPrescription_Prepare(int serviceRequestModelListCount);
+        string editPrescription(string sURL, string referringCode, string prescriptionUuid);
+        string editPrescription_SetItem(int Index,string prescribeServiceUuid, string terminology, string code, int count, double commitmentCount, int prescribeCount, string consumption, string consumptionInstruction, string description, int bulkId, int otc, int emergency, int type, int orderType, long deliveredDate);
+        int editPrescriptionRes_GetDataCount();
+        string editPrescriptionRes_GetDataItem(int ItemIdx);
+        string eligibleHid(string sURL, string nationalNumber, string mobile);
+        string getAllServiceListByType(string sURL, int pageNumber, string type);
+        int getAllServiceListByTypeRes_GetDataCount();
+        string getAllServiceListByTypeRes_GetDataItem(int ItemIdx);
+        string getServiceByTypeAndCode(string sURL, string nationalNumber, string type);
+        int getServiceByTypeAndCodeRes_GetDataCount();
+        string getServiceByTypeAndCodeRes_GetDataItem(int ItemIdx);
+        string getAllConsumptionListByShape(string sURL, string shape);
+        int getAllConsumptionListByShapeRes_GetDataCount();
+        string getAllConsumptionListByShapeRes_GetDataItem(int ItemIdx);
+        string getAllConsumptionInstructionListByShape(string sURL, string shape);
+        int getAllConsumptionInstructionListByShapeRes_GetDataCount();
+        string getAllConsumptionInstructionListByShapeRes_GetDataItem(int ItemIdx);
+        string getAllUnPrescribedServiceListByType(string sURL, int pageNumber, string type);
+        int getAllUnPrescribedServiceListByTypeRes_GetDataCount();
+        string getAllUnPrescribedServiceListByTypeRes_GetDataItem(int ItemIdx);
+        string getPrescriptionHaveDocumentFile(string sURL, string nationalNumber, string fromDate,string toDate);
+        int getPrescriptionHaveDocumentFileRes_GetDataCount();
+        string getPrescriptionHaveDocumentFileRes_GetDataItem(int ItemIdx);
+        int getPrescriptionHaveDocumentFileRes_DtlGetDataCount(int ItemIdx);
+        string getPrescriptionHaveDocumentFileRes_DtlGetDataItem(int ItemIdx,int DtlIdx);
+        string uploadMultiple(string sURL, string prescriptionUuid, string description, string prescribeServiceUuid, int documentTypeCode, string sfileName);
+        string deleteUploadedDocumentFile(string sURL, string prescriptionUuid, string prescribeServiceUuid);
+        string inquiryDoctor(string sURL, string nomedicalSystem, string medicalSystemType);
+        string getSpecialityListByName(string sURL, string name,int pageNumber);
+        int getSpecialityListByNameRes_GetDataCount();
+        string getSpecialityListByNameRes_GetDataItem(int Idx);
+        string getHistoryPresentation(string sURL, string nationalNumber,string fromDate,string toDate);
+        int getHistoryPresentationRes_GetDataCount();
+        string getHistoryPresentationRes_GetDataItem(int Idx);
+        string getSubHistoryPresentation(string sURL, string nationalNumber, string presentationUuid);
+        int getSubHistoryPresentationRes_GetDataCount();
+        string getSubHistoryPresentationRes_GetDataItem(int Idx);
+        string centerDoctorList(string sURL);
+        int centerDoctorListRes_GetDataCount();
+        string centerDoctorListRes_GetDataItem(int ItemIdx);
+    }
+}

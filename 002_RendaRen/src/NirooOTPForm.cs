@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Forms;
+
+namespace RendaRen
+{
+    public partial class NirooOTPForm : Form
+    {
+        public NirooOTPForm()
+        {
+            InitializeComponent();
+        }
+   }
+}
