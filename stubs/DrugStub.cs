@@ -1,0 +1,2 @@
+using Newtonsoft.Json.Linq;
+namespace Stubs { public class DrugStub : StubServer { public DrugStub() : base(null) {} protected override JToken Refusal(string why) { return why; } } }
