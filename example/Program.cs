@@ -8,6 +8,7 @@ static class Program
         switch (args[0])
         {
             case "jalnorex": JalnoRex(args[1]); break;
+            case "quatenor": QuateNor(args[1]); break;
         }
     }
 
@@ -21,5 +22,20 @@ static class Program
         lib.PrescriptionFetchPrintcode(lib.GetSessionCitizenID(), "P100", "");
         for (int i = 0; i < lib.GetCurPrescription_Count(); i++)
             Console.WriteLine(lib.GetCurPrescriptionDetailFieldIndex(i, "serviceFullName") + " x " + lib.GetCurPrescriptionDetailFieldIndex(i, "numberOfRequest"));
+    }
+
+    /// <summary>Gets a token, lists a patient's prescriptions and the drugs of the first one.</summary>
+    static void QuateNor(string url)
+    {
+        QuateNor.QuateNorDLL lib = new QuateNor.QuateNorDLL();
+        lib.TokenURL = lib.ServiceURL = lib.CommonURL = url;
+        lib.GetToken("", "pharm1", "pass1", "soft1", "soft-secret");
+        lib.GetHeadPrescs("", "1234567890");
+        for (int i = 0; i < lib.GetHeadPrescsCount(); i++)
+            Console.WriteLine(lib.GetHeadPrescsDetailJSON(i));
+        string head = (string)Newtonsoft.Json.Linq.JObject.Parse(lib.GetHeadPrescsDetailJSON(0))["HeadEprscId"];
+        lib.GetDetailsOfPrescJSON(url + "/api/Epresc/GetPrescDetails", head);
+        for (int i = 0; i < lib.GetDetailsOfCurPrescCount(); i++)
+            Console.WriteLine("  " + lib.GetDetailsOfCurPrescJSON(i));
     }
 }

@@ -205,7 +205,7 @@ namespace QuateNor
             catch (WebException x0)
             {
                 m_LastError = x0;
-                ret = "ERROR " + ret;
+                ret = "ERROR";
             }
             return ret;
         }
@@ -219,6 +219,7 @@ namespace QuateNor
             
             string ret = "ERROR:" + Environment.NewLine + sURL;
             m_LastError = null;
+            m_LastUploadString = sData;
             try
             {
                 if (m_UseWraper == true)
