@@ -241,6 +241,7 @@ public class JalnoRexTests : IDisposable
         lib.ProductSearchIrcGeneric(Open(lib), "G10", "");
         Assert.Equal(2, lib.ProductSearchIrcGeneric_Count());
         Assert.Contains("\"nationalNumber\":\"IRC3\"", lib.ProductSearchIrcGeneric_Item(1));
+        Assert.Contains("\"state\":{\"isCovered\":true,\"shape\":\"SUSP\"}", lib.ProductSearchIrcGeneric_Item(1));
     }
 
     [Fact]

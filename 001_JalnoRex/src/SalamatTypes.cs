@@ -394,7 +394,7 @@ namespace JalnoRex
     public String interfaceName;
     public String description;
     public int basePrice;
-    private CSalamatProductSearchIrcGenericState state;
+    public CSalamatProductSearchIrcGenericState state;
   }
   //------------------------------------------------------------------
   class CSalamatProductSearchIrcGenericMessage
@@ -445,7 +445,7 @@ namespace JalnoRex
     /// Reading is case-insensitive, so a key spelled "noRepeat" also fills NORepeat.
     /// </summary>
     public int NORepeat;
-    private CSalamatProductSearchIrcGenericState state;
+    public CSalamatProductSearchIrcGenericState state;
   }
   //------------------------------------------------------------------
   class CSalamatProductSearchQuickCombinationMessage

@@ -173,11 +173,8 @@ namespace RendaRen
         public CRQML_RegisterInitialPaperPrescription[] serviceRequestModelList;
     }
     //------------------------------------------------------------------
-    class CSRML_RegisterInitialPaperPrescription
+    class CSRML_RegisterInitialPaperPrescription : CSRML_RegisterInitialPrescription
     {
-        public CMessageModel[] messageModelList;
-        [JsonExtensionData]
-        public IDictionary<string, JToken> others;
     }
     //------------------------------------------------------------------
     class CRegisterInitialPaperPrescriptionResultData
