@@ -157,42 +157,57 @@ namespace Stubs
             return Envelope(new JObject { ["BirthDate"] = patient["birthDate"], ["FirstName"] = patient["firstName"], ["LastName"] = patient["lastName"], ["HasHealthDeserve"] = patient["hasHealthDeserve"] });
         }
 
-        /// <summary>Checks requested drugs against the prescription and the drug list.</summary>
+        /// <summary>Checks requested drugs as a whole against the prescription and the drug list: each drug's lines together.</summary>
         void Check(JObject head, IEnumerable<JObject> requested, Func<JObject, string> code, Func<JObject, string> count, Func<JObject, string> price,
             Func<JObject, IEnumerable<string>> barcodes, List<string> errors, List<string> warnings)
         {
-            foreach (JObject q in requested)
+            foreach (IGrouping<string, JObject> lines in requested.GroupBy(code))
             {
-                JObject d = Find(head["drugs"], "drugCode", code(q));
-                JObject drug = Drug(code(q));
+                JObject d = Find(head["drugs"], "drugCode", lines.Key);
+                JObject drug = Drug(lines.Key);
                 if (d == null || drug == null)
                 {
-                    errors.Add("drug " + code(q) + " is not in the prescription");
+                    errors.Add("drug " + lines.Key + " is not in the prescription");
                     continue;
                 }
-                if (int.Parse(count(q)) > Left(d))
-                    errors.Add("count " + count(q) + " of " + code(q) + " is over what is left (" + Left(d) + ")");
-                if (decimal.Parse(price(q)) > decimal.Parse((string)drug["MaxDrugPrice"]))
-                    warnings.Add("price " + price(q) + " of " + code(q) + " is over the maximum " + drug["MaxDrugPrice"]);
-                int reserved = (barcodes(q) ?? new string[0]).Count(b =>
+                int total = lines.Sum(q => int.Parse(count(q)));
+                if (total > Left(d))
+                    errors.Add("count " + total + " of " + lines.Key + " is over what is left (" + Left(d) + ")");
+                foreach (JObject q in lines.Where(q => decimal.Parse(price(q)) > decimal.Parse((string)drug["MaxDrugPrice"])))
+                    warnings.Add("price " + price(q) + " of " + lines.Key + " is over the maximum " + drug["MaxDrugPrice"]);
+                int reserved = lines.SelectMany(q => barcodes(q) ?? new string[0]).Distinct().Count(b =>
                 {
                     JObject bc = Find(Data["barcodes"], "barcode", b);
-                    return bc != null && bc["used"] == null && (string)bc["drugCode"] == code(q) && (string)bc["headId"] == (string)head["headId"];
+                    return bc != null && bc["used"] == null && (string)bc["drugCode"] == lines.Key && (string)bc["headId"] == (string)head["headId"];
                 });
-                if ((string)drug["RequiresBarcodeInquiry"] == "1" && reserved < int.Parse(count(q)))
-                    errors.Add("barcode missing for " + code(q));
+                if ((string)drug["RequiresBarcodeInquiry"] == "1" && reserved < total)
+                    errors.Add("barcode missing for " + lines.Key);
             }
+            foreach (string b in requested.SelectMany(q => barcodes(q) ?? new string[0]).Distinct())
+                if (Find(Data["barcodes"], "barcode", b) == null)
+                    errors.Add("barcode " + b + " is not known");
+        }
+
+        /// <summary>Checks a submission's lines, with the barcodes it gives for all of them.</summary>
+        void CheckSubmission(JObject head, IEnumerable<JObject> drugs, IEnumerable<string> barcodes, List<string> errors, List<string> warnings)
+        {
+            Check(head, drugs, q => (string)q["DrugCode"], q => (string)q["RequestedCount"], q => (string)q["PhaDrugPrice"], q => barcodes, errors, warnings);
         }
 
         JToken PreCheck(StubRequest r)
         {
-            JObject head = Head(r.Field("electronicPrescHead"));
-            JObject patient = Patient((string)head["natCode"]);
+            JObject head = Find(Data["prescriptions"], "headId", r.Field("electronicPrescHead"));
+            JObject patient = head == null ? new JObject() : Patient((string)head["natCode"]);
             List<string> errors = new List<string>(), warnings = new List<string>();
-            if ((string)patient["natCode"] != r.Field("patientNatCode"))
-                errors.Add("prescription is not of patient " + r.Field("patientNatCode"));
-            Check(head, r.Body["drugsList"].OfType<JObject>(), q => (string)q["drugCode"], q => (string)q["requestedCount"], q => (string)q["phaDrugPrice"],
-                q => q["barcodesList"] is JArray ? q["barcodesList"].Select(b => (string)b) : null, errors, warnings);
+            if (head == null)
+                errors.Add("prescription " + r.Field("electronicPrescHead") + " is not known");
+            else
+            {
+                if ((string)patient["natCode"] != r.Field("patientNatCode"))
+                    errors.Add("prescription is not of patient " + r.Field("patientNatCode"));
+                Check(head, r.Body["drugsList"].OfType<JObject>(), q => (string)q["drugCode"], q => (string)q["requestedCount"], q => (string)q["phaDrugPrice"],
+                    q => q["barcodesList"] is JArray ? q["barcodesList"].Select(b => (string)b) : null, errors, warnings);
+            }
             return new JObject
             {
                 ["problems"] = Problems(errors.ToArray()),
@@ -210,7 +225,7 @@ namespace Stubs
             List<string> errors = new List<string>(), warnings = new List<string>();
             List<JObject> drugs = r.Body["drugsList"].OfType<JObject>().ToList();
             IEnumerable<string> barcodes = r.Body["BarcodesList"] is JArray ? r.Body["BarcodesList"].Select(b => (string)b) : null;
-            Check(head, drugs, q => (string)q["DrugCode"], q => (string)q["RequestedCount"], q => (string)q["PhaDrugPrice"], q => barcodes, errors, warnings);
+            CheckSubmission(head, drugs, barcodes, errors, warnings);
             string otp;
             if (drugs.Any(q => Drug((string)q["DrugCode"]) != null && (string)Drug((string)q["DrugCode"])["OtpNeeded"] == "1")
                 && (!m_Otps.TryGetValue((string)head["headId"], out otp) || otp != r.Field("OtpCode")))
@@ -240,7 +255,7 @@ namespace Stubs
                 int count = int.Parse((string)q["RequestedCount"]);
                 decimal pharmacyPrice = decimal.Parse((string)q["PhaDrugPrice"]);
                 decimal unit = Math.Min(pharmacyPrice, decimal.Parse((string)drug["MaxDrugPrice"]));
-                decimal sum = unit * count, paid = Math.Round(sum * share);
+                decimal sum = unit * count, paid = (string)drug["InsuranceStatus"] == "0" ? 0 : Math.Round(sum * share);
                 total += sum;
                 pharmacyTotal += pharmacyPrice * count;
                 support += paid;
@@ -280,6 +295,10 @@ namespace Stubs
             string temp = r.Field("TemporarySubmittingCode");
             if (!m_Pending.TryGetValue(temp, out submission))
                 return Envelope(null, Problems("temporary submitting code " + temp + " is not known"));
+            List<string> errors = new List<string>();
+            CheckSubmission(Head((string)submission["head"]), submission["drugs"].OfType<JObject>(), submission["barcodes"].Select(b => (string)b), errors, new List<string>());
+            if (errors.Count > 0)
+                return Envelope(null, Problems(errors.ToArray()));
             m_Pending.Remove(temp);
             return Envelope(Commit(submission));
         }

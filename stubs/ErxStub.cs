@@ -18,6 +18,7 @@ namespace Stubs
         Dictionary<string, JObject> m_CitizenSessions = new Dictionary<string, JObject>();
         Dictionary<string, JObject> m_Checks = new Dictionary<string, JObject>();
         List<JObject> m_Deliveries = new List<JObject>();
+        int m_Sequence;
 
         public ErxStub() : base("erx.json")
         {
@@ -208,9 +209,9 @@ namespace Stubs
             return Ok(new JObject
             {
                 ["checkCode"] = check["checkCode"],
-                ["hasContract"] = "true",
+                ["hasContract"] = check["hasContract"],
                 ["isAllowed"] = check["isAllowed"],
-                ["shouldSendToEsalat"] = false,
+                ["shouldSendToEsalat"] = check["shouldSendToEsalat"],
                 ["maxCoveredCount"] = check["left"],
                 ["message"] = check["message"],
                 ["priceInfo"] = Price(Product((string)check["nationalNumber"]), (float)check["count"], (float)check["basePrice"], (int)check["left"])
@@ -247,6 +248,8 @@ namespace Stubs
                 ["left"] = left,
                 ["basePrice"] = product["basePrice"],
                 ["isAllowed"] = snack.Count == 0,
+                ["hasContract"] = Cparty(r)["hasContract"],
+                ["shouldSendToEsalat"] = product["shouldSendToEsalat"],
                 ["message"] = new JObject { ["snackMessage"] = snack, ["infoMessage"] = info },
                 ["patient"] = patient["nationalNumber"]
             };
@@ -307,6 +310,11 @@ namespace Stubs
                 JObject check = Check((string)sub["checkCode"]);
                 if (!(bool)check["isAllowed"] || check["delivered"] != null || (string)check["trackingCode"] != (string)presc["trackingCode"])
                     throw Refuse(400, "check " + check["checkCode"] + " can't be delivered");
+                JObject item = Find(presc["items"], "nationalNumber", (string)check["nationalNumber"]);
+                float left = (float)item["count"] - Delivered(item);
+                float confirmed = subs.Select(s => Check((string)s["checkCode"])).Where(c => (string)c["nationalNumber"] == (string)item["nationalNumber"]).Sum(c => (float)c["count"]);
+                if (confirmed > left)
+                    throw Refuse(400, "count " + confirmed + " of " + item["nationalNumber"] + " is over what is left (" + left + ")");
                 foreach (JObject u in sub["uIds"].OfType<JObject>())
                 {
                     JObject uid = Find(Data["uids"], "uId", (string)u["uId"]);
@@ -314,7 +322,7 @@ namespace Stubs
                         throw Refuse(400, "unit id " + u["uId"] + " is not free for " + check["nationalNumber"]);
                 }
             }
-            int sequence = m_Deliveries.Count + 1;
+            int sequence = ++m_Sequence;
             JArray info = new JArray();
             foreach (JObject sub in subs)
             {

@@ -41,7 +41,7 @@ namespace Stubs
                 string result = (string)r.Body["sAction"] == "DownloadString"
                     ? client.DownloadString(url)
                     : client.UploadString(url, (string)r.Body["sJson"] ?? "");
-                return new JObject { ["ErrorCode"] = 0, ["sResult"] = result };
+                return new JObject { ["ErrorCode"] = 0, ["sResult"] = result, ["sError"] = "" };
             }
             catch (WebException e)
             {

@@ -170,6 +170,15 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
+    public void J6_RefusedCheckHandsBackTheReason()
+    {
+        JalnoRexDLL lib = Lib();
+        string reply = lib.SubscriptionCheckDeliver(Open(lib), "T100", 1, "IRC9", "drug", "", "", "", 1, false, "", "", "");
+        Assert.Contains("product IRC9 is not known", reply);
+        Assert.Equal(reply, lib.SubscriptionCheckDeliver_LastestRep());
+    }
+
+    [Fact]
     public void J7_CheckIsPricedAgainWithTheBasePriceGiven()
     {
         JalnoRexDLL lib = Lib();
@@ -208,6 +217,20 @@ public class JalnoRexTests : IDisposable
         Assert.Equal("2", lib.GetCurPrescriptionDetailFieldIndex(0, "totalDev"));
         Assert.Contains("unit id is used", lib.SubscriptionInqueryUid(citizen, CheckCode(check), 1, "U1", ""));
         Assert.Contains("can't be delivered", lib.PrescriptionDeliver(citizen, "P100", ""));
+    }
+
+    [Fact]
+    public void J9_ConfirmOverWhatIsLeftIsRefused()
+    {
+        JalnoRexDLL lib = Lib();
+        string citizen = Open(lib);
+        string second = Check(lib, citizen, 2);
+        Deliver(lib, citizen);
+        lib.PrescriptionDeliverPrepare(1);
+        lib.PrescriptionDeliverPrepareAddDetail(0, second, "U2", "1");
+        Assert.Contains("count 2 of IRC1 is over what is left (1)", lib.PrescriptionDeliver(citizen, "P100", ""));
+        lib.PrescriptionFetchPrintcode(citizen, "P100", "");
+        Assert.Equal("2", lib.GetCurPrescriptionDetailFieldIndex(0, "totalDev"));
     }
 
     [Fact]

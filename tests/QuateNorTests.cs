@@ -103,6 +103,10 @@ public class QuateNorTests : IDisposable
         lib.PreCheckElectronicPresc_AddToItem(0, "1", "D10", "1400", "5", "", "");
         lib.PreCheckElectronicPresc("");
         Assert.Equal("", lib.PreCheckElectronicPrescResult_GetAllErrorWarnings("|"));
+        lib.PreCheckElectronicPresc_Prepare("ph1", "H999", Patient, "", 1);
+        lib.PreCheckElectronicPresc_AddToItem(0, "1", "D10", "1400", "5", "", "");
+        lib.PreCheckElectronicPresc("");
+        Assert.Equal("prescription H999 is not known", lib.PreCheckElectronicPrescResult_GetAllErrorWarnings("|"));
     }
 
     [Fact]
@@ -117,6 +121,12 @@ public class QuateNorTests : IDisposable
         Assert.Equal(6, Available(lib, m_Stub.Url, "H100"));
         Submit(lib, "H100", "D10", "7", "1400");
         Assert.Equal("خطا (1): count 7 of D10 is over what is left (6)", lib.GetAllErrorsOfPostEPrescResponse());
+        lib.PrepareEPresc4Send("H100", "", "", "", 2, "");
+        lib.SetDetail4EPresc4Send(0, "D10", "", "", "4", "", "1400", "", "", "", "", "", "", "");
+        lib.SetDetail4EPresc4Send(1, "D10", "", "", "4", "", "1400", "", "", "", "", "", "", "");
+        lib.PostEPresc("");
+        Assert.Equal("خطا (1): count 8 of D10 is over what is left (6)", lib.GetAllErrorsOfPostEPrescResponse());
+        Assert.Equal(6, Available(lib, m_Stub.Url, "H100"));
     }
 
     [Fact]
@@ -161,6 +171,9 @@ public class QuateNorTests : IDisposable
         Assert.Equal(2, lib.GetErrorOfNonElectronicResponseCount());
         Assert.Contains("doctor D9 is not known", lib.GetAllErrorsOfNonElectronicResponse());
         Assert.Equal(0, lib.GetDetailsOfNonElectronicResponseCount());
+        lib.PrepareNonElectronicPresc(Patient, "D1", "", "S3", "2026-12-10", 1);
+        lib.SetDetail4NonElectronicPresc(0, "D10", "", "3", "1", "0", "10");
+        Assert.Contains("bad request", lib.PostNonElectronicPresc(""));
     }
 
     [Fact]
@@ -208,7 +221,7 @@ public class QuateNorTests : IDisposable
         Assert.Contains("\"ReferReason\":\"raw\"", lib.WebClientUploadString(m_Stub.Url + "api/Epresc/PostReferedPresc", json));
         Assert.Equal(json, lib.GetLastUploadString());
         lib.PrepareWebClient("application/json");
-        Assert.StartsWith("ERROR:", lib.WebClientUploadString(m_Stub.Url + "api/Epresc/PostReferedPresc", json));
+        Assert.Equal("ERROR", lib.WebClientUploadString(m_Stub.Url + "api/Epresc/PostReferedPresc", json));
         Assert.Contains("401", lib.GetLastError());
         lib.Token = "bad";
         Assert.Contains("token is not valid", lib.GetHeadPrescs("", Patient));

@@ -339,6 +339,9 @@ public class RendaRenTests : IDisposable
         lib.getSubHistoryPresentation("", Patient, presentation);
         Assert.Equal(1, lib.getSubHistoryPresentationRes_GetDataCount());
         Assert.Contains("\"count\":3", lib.getSubHistoryPresentationRes_GetDataItem(0));
+        Assert.Equal("ERROR", lib.getSubHistoryPresentation("", Patient, "PR999"));
+        Assert.Equal(0, lib.getSubHistoryPresentationRes_GetDataCount());
+        Assert.Equal("", lib.getSubHistoryPresentationRes_GetDataItem(0));
     }
 
     [Fact]
@@ -361,6 +364,7 @@ public class RendaRenTests : IDisposable
         lib.Auth_login("");
         lib.Eligible("", Patient);
         Assert.Equal("Diabetes (E11) -2027-01-01", lib.Eligible_GetDiseasesItemDes(0));
+        Assert.Equal("", lib.WebClientGetLastError());
         Assert.Equal("ERROR", lib.Eligible("", "999"));
         Assert.Contains("patient 999 is not known", lib.WebClientGetLastError());
         wrapper.Stop();

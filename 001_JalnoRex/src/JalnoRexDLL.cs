@@ -894,7 +894,7 @@ namespace JalnoRex
 			else 
 			{
 				m_LastestCheckDeliverRep= WebClientGetLastError();
-				return WebClientGetLastError();
+				return m_LastestCheckDeliverRep;
 			}
 		}
 

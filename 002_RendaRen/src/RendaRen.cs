@@ -1599,6 +1599,7 @@ namespace RendaRen
             sJSON = "{\"nationalNumber\":\"" + nationalNumber + "\",\"presentationUuid\":\"" + presentationUuid + "\"}";
 
             sURL = GetFullURL(sURL, "v1/getSubHistoryPresentation");
+            m_getSubHistoryPresentation = null;
             string sResult = PrepareWithAutAndPost("application/json", sURL, sJSON);
             if (sResult != "ERROR")
             {
@@ -1625,6 +1626,7 @@ namespace RendaRen
         {
             string sJSON = "";
             sURL = GetFullURL(sURL, "v1/centerDoctorList");
+            m_centerDoctorListResult = null;
             string sResult = PrepareWithAutAndPost("application/json", sURL, sJSON);
             if (sResult != "ERROR")
             {

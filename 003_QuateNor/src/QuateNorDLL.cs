@@ -234,7 +234,7 @@ namespace QuateNor
             catch (WebException x0)
             {
                 m_LastError = x0;
-                ret = "ERROR:" + x0.Message + Environment.NewLine + sURL;
+                ret = "ERROR";
             }
             return ret;
         }
