@@ -72,6 +72,7 @@ public class JalnoRexTests : IDisposable
         JalnoRexDLL lib = Lib(terminalPassword: "bad");
         Assert.Contains("terminal, username or password is wrong", lib.TokenFetch(""));
         Assert.Equal("", lib.GetToken());
+        Assert.Contains("terminal, username or password is wrong", lib.SessionCpartyOpen(""));
     }
 
     [Fact]
@@ -93,8 +94,9 @@ public class JalnoRexTests : IDisposable
     {
         JalnoRexDLL lib = Lib("pharm2", "pass2");
         Person.Answers(Person.Press(DialogResult.OK, "OtpCodeTx", () => m_Stub.LastOtp));
-        lib.SessionCpartyOpen("");
+        string reply = lib.SessionCpartyOpen("");
         Assert.Contains("تایید احراز هویت دو مرحله ای", lib.GetSessionCpartyJSON());
+        Assert.Equal(lib.GetSessionCpartyID(), Lib("pharm2", "pass2").SetSessionCpartyJSON(reply));
         Assert.StartsWith("CZ", Open(lib));
     }
 
@@ -121,6 +123,7 @@ public class JalnoRexTests : IDisposable
         Assert.Equal(lib.GetSessionCitizenID(), Lib().SetSessionCitizenJSON(lib.GetSessionCitizenJSON()));
         Assert.Contains("national number is not known", lib.SessionCitizenOpen("999", "", ""));
         Assert.Equal("", lib.GetSessionCitizenID());
+        Assert.Contains("pharmacy username or password is wrong", Lib(password: "bad").SessionCitizenOpen(Patient, "", ""));
     }
 
     [Fact]
@@ -176,6 +179,7 @@ public class JalnoRexTests : IDisposable
         string reply = lib.SubscriptionCheckDeliver(Open(lib), "T100", 1, "IRC9", "drug", "", "", "", 1, false, "", "", "");
         Assert.Contains("product IRC9 is not known", reply);
         Assert.Equal(reply, lib.SubscriptionCheckDeliver_LastestRep());
+        Assert.Contains("pharmacy username or password is wrong", Check(Lib(password: "bad"), "", 1));
     }
 
     [Fact]

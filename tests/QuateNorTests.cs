@@ -151,6 +151,9 @@ public class QuateNorTests : IDisposable
         lib.PostReferedPresc("", "H100", "needs a specialist");
         lib.GetHeadPrescs2("", Patient, "TR100");
         Assert.Contains("\"comments\":\"needs a specialist\"", lib.GetHeadPrescsDetailJSON(0));
+        lib.PostReferedPresc("", "H200", "see \"cardiology\"");
+        lib.GetHeadPrescs2("", Patient, "TR200");
+        Assert.Contains("\"comments\":\"see \\\"cardiology\\\"\"", lib.GetHeadPrescsDetailJSON(0));
     }
 
     [Fact]

@@ -65,6 +65,9 @@ public class RendaRenTests : IDisposable
         Gateway wrong = Lib(password: "bad");
         Assert.Equal("ERROR", wrong.Auth_login(""));
         Assert.Contains("username, password or cid is wrong", wrong.WebClientGetLastError());
+        Gateway quoted = Lib("user3", "pa\"ss\\3");
+        quoted.Auth_login("");
+        Assert.Equal(32, quoted.GetCurAccessToken().Length);
     }
 
     [Fact]
@@ -89,6 +92,14 @@ public class RendaRenTests : IDisposable
         Assert.Equal("ERROR", lib.Auth_login(""));
         Assert.Contains("captcha code is wrong", lib.WebClientGetLastError());
         Assert.Equal("", lib.GetCurAccessToken());
+    }
+
+    [Fact]
+    public void R1_CaptchaThatCannotBeFetchedAgainEndsTheSignIn()
+    {
+        Gateway lib = Lib("user2", "pass2");
+        Person.Answers(f => { m_Stub.Stop(); Person.Press(DialogResult.Retry)(f); });
+        Assert.Equal("ERROR", lib.Auth_login(""));
     }
 
     [Fact]
@@ -124,12 +135,14 @@ public class RendaRenTests : IDisposable
         lib.Eligible("", Patient);
         lib.Eligible("", Patient);
         Person.Answers(Person.Press(DialogResult.Retry), Person.Press(DialogResult.OK, "VerifyCaptchaTx", () => m_Stub.LastCaptcha));
-        Assert.Contains("captcha verified", lib.Eligible("", Patient));
+        Assert.Contains("Diabetes", lib.Eligible("", Patient));
         Assert.Equal(1, lib.IsCapchaResult());
         Assert.Equal(1, lib.SaveCapchaResultImage(Temp(".png")));
         Assert.Equal(120, lib.GetCapchaResultImage().Width);
         lib.Eligible("", Patient);
         Assert.Equal(2, lib.Eligible_GetDiseasesCount());
+        Person.Answers(f => { m_Stub.Stop(); Person.Press(DialogResult.Retry)(f); });
+        Assert.Equal("ERROR", lib.Eligible("", Patient));
     }
 
     [Fact]
@@ -310,6 +323,10 @@ public class RendaRenTests : IDisposable
         Assert.Contains("\"removed\":1", lib.deleteUploadedDocumentFile("", "PU100", "S1"));
         lib.getPrescriptionHaveDocumentFile("", Patient, "", "");
         Assert.Equal(0, lib.getPrescriptionHaveDocumentFileRes_GetDataCount());
+        string description = "says \"urgent\"" + Environment.NewLine + "page 2";
+        lib.uploadMultiple("", "PU100", description, "S1", 3, file);
+        lib.getPrescriptionHaveDocumentFile("", Patient, "", "");
+        Assert.Equal(description, (string)JObject.Parse(lib.getPrescriptionHaveDocumentFileRes_DtlGetDataItem(0, 0))["description"]);
     }
 
     [Fact]

@@ -353,17 +353,17 @@ namespace JalnoRex
 			string EngYeaBac;	//having persian ya or not this is just guessing not perfect
 			EngYeaBac= m_cpartyUsername.Replace('ي','ی');
 			
-			if (m_TokenMsg==null) {this.TokenFetch("");}
+			if (m_TokenMsg==null) {string sToken=this.TokenFetch(""); if (m_TokenMsg==null) {return sToken;}}
 			if (m_TokenMsg.info==null) {this.TokenFetch("");}
 
 			sURL = GetFullURL(sURL,"/auth/session/cparty/open");
 
 			string json=""; 
-			json = "{\"cpartyUsername\":\"";
-			json = json + this.m_cpartyUsername;
-			json = json + "\",\"cpartyPassword\":\"";
-			json = json + this.m_cpartyPassword;
-			json = json + "\"}";
+			json = "{\"cpartyUsername\":";
+			json = json + JsonConvert.ToString(this.m_cpartyUsername);
+			json = json + ",\"cpartyPassword\":";
+			json = json + JsonConvert.ToString(this.m_cpartyPassword);
+			json = json + "}";
 
 			PrepareWebClient("application/json");
 
@@ -405,7 +405,7 @@ namespace JalnoRex
 					{
 						m_SessionCpartyMessage.resMessage= m_SessionCpartyMessage.resMessage + " .تایید احراز هویت دو مرحله ای";
 						m_SessionCpartyMessage.info.sessionId =m_SessionCpartyOtpMessage.info.sessionId;
-						return result;
+						return JsonConvert.SerializeObject(m_SessionCpartyMessage);
 					}
 				}
 				else
@@ -506,7 +506,7 @@ namespace JalnoRex
 
 		public string CitizenCellphoneChange(string citizenSessionId,string newCellPhone,string sURL) 
 		{
-			if (m_SessionCpartyMessage==null) {SessionCpartyOpen("");}
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 
 			sURL = GetFullURL(sURL,"/citizen/cellphone/change");
 
@@ -542,16 +542,16 @@ namespace JalnoRex
 
 		public string SessionCitizenOpen(string nationalNumber,string sFile2Save,string sURL) 
 		{
-			if (m_SessionCpartyMessage==null) {this.SessionCpartyOpen("");}
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 
 			sURL = GetFullURL(sURL,"/auth/session/citizen/open");
 
 			string json=""; 
 			json = "{\"cpartySessionId\":\"";
 			json = json + m_SessionCpartyMessage.info.sessionId;
-			json = json + "\",\"nationalNumber\":\"";
-			json = json + nationalNumber;
-			json = json + "\"}";
+			json = json + "\",\"nationalNumber\":";
+			json = json + JsonConvert.ToString(nationalNumber);
+			json = json + "}";
 			
 			PrepareWebClient("application/json");		
 			m_Client.Encoding=System.Text.Encoding.UTF8;
@@ -585,6 +585,7 @@ namespace JalnoRex
 							{
 								Bitmap bitmap=new Bitmap(ms, true);
 								bitmap.Save(sFile2Save);
+								bitmap.Dispose();
 								System.GC.Collect();
 							}
 						}
@@ -657,11 +658,11 @@ namespace JalnoRex
 			string json=""; 
 			json = "{\"terminalId\":";
 			json = json + this.m_terminalId;
-			json = json + ",\"username\":\"";
-			json = json + this.m_username;
-			json = json + "\",\"password\":\"";
-			json = json + this.m_password;
-			json = json + "\"}";
+			json = json + ",\"username\":";
+			json = json + JsonConvert.ToString(this.m_username);
+			json = json + ",\"password\":";
+			json = json + JsonConvert.ToString(this.m_password);
+			json = json + "}";
 			
 			PrepareWebClient("application/json");
 
@@ -699,7 +700,7 @@ namespace JalnoRex
 			string printCode,
 			string sURL) 
 		{
-			if (m_SessionCpartyMessage==null) {this.SessionCpartyOpen("");}
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 
 			sURL = GetFullURL(sURL,"/prescription/fetch/printcode");
 
@@ -827,6 +828,7 @@ namespace JalnoRex
 			string OtherCheckCodes		,
 			string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/subscription/check/deliver");
 
 			string []OtherCheckCodeList=null;
@@ -1016,6 +1018,7 @@ namespace JalnoRex
 			int basePrice,
 			string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/subscription/check/deliver/price");
 
 			string json;
@@ -1053,6 +1056,7 @@ namespace JalnoRex
 
 		public string SubscriptionReactiveUid(string citizenSessionId,string checkCode,int count,string uId,string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/subscription/reactive/uid");
 
 			PrepareWebClient("application/json");
@@ -1089,6 +1093,7 @@ namespace JalnoRex
 
 		public string SubscriptionInqueryUid(string citizenSessionId,string checkCode,int count,string uId,string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/subscription/inquery/uid");
 
 			PrepareWebClient("application/json");
@@ -1159,9 +1164,10 @@ namespace JalnoRex
 						m_SendPres.subscriptions[index].uIds[i]=new CSalamatSubscriptionsInqueryUid();
 
 						m_SendPres.subscriptions[index].uIds[i].uId=uIdList[i];
-						m_SendPres.subscriptions[index].uIds[i].count=Convert.ToInt32("0" + qtyList[i]);
+						m_SendPres.subscriptions[index].uIds[i].count=Convert.ToInt32("0" + (i<qtyList.Length ? qtyList[i] : ""));
 					}
 				}
+				m_SendPres.subscriptions[index].uIds=Array.FindAll(m_SendPres.subscriptions[index].uIds,u => u!=null);
 			}
 
 			return JsonConvert.SerializeObject(m_SendPres);
@@ -1173,6 +1179,7 @@ namespace JalnoRex
 			string printCode,
 			string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/prescription/deliver/confirm");
 
 			PrepareWebClient("application/json");
@@ -1258,6 +1265,7 @@ namespace JalnoRex
 			string checkCode,
 			string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/prescription/delivered/delete");
 
 			PrepareWebClient("application/json");
@@ -1290,6 +1298,7 @@ namespace JalnoRex
 			string genCode,
 			string sURL) 
 		{
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/product/search/irc/generic");
 
 			PrepareWebClient("application/json");
@@ -1340,7 +1349,7 @@ namespace JalnoRex
 
 		public string SamadDeliveredSearch(string nationalNumber,string fromDate,string toDate,int index,int count, string sURL)
 		{
-			if (m_SessionCpartyMessage==null) {this.SessionCpartyOpen("");}
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 			sURL = GetFullURL(sURL,"/samad/delivered/search");
 
 			PrepareWebClient("application/json");
@@ -1355,7 +1364,7 @@ namespace JalnoRex
 			string json1;
 			json1 = "{"+
 				"\"cpartySessionId\":\"" + this.m_SessionCpartyMessage.info.sessionId+"\"" +
-				",\"nationalNumber\":\"" + nationalNumber+"\"" +
+				",\"nationalNumber\":" + JsonConvert.ToString(nationalNumber) +
 				",\"fromDate\":\"" + fromDate+"\"" +
 				",\"toDate\":\"" + toDate+"\"" +
 				",\"index\":" + index.ToString() +
@@ -1401,7 +1410,7 @@ namespace JalnoRex
 			int maxResultCount,
 			string sURL) 
 		{
-			if (m_SessionCpartyMessage==null) {this.SessionCpartyOpen("");}
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 
 			sURL = GetFullURL(sURL,"/product/search/quick/combination");
 
@@ -1418,7 +1427,7 @@ namespace JalnoRex
 			json1 = "{"+
 				"\"cpartySessionId\":\"" + this.m_SessionCpartyMessage.info.sessionId+"\"" +
 				",\"citizenSessionId\":\""	+ citizenSessionId + "\"" + 
-				",\"searchClause\":\""	+ searchClause + "\"" + 
+				",\"searchClause\":"	+ JsonConvert.ToString(searchClause) + 
 				",\"productType\":\""	+ productType + "\""+
 				",\"maxResultCount\":"	+ maxResultCount.ToString() + 
 				"}";
@@ -1457,7 +1466,7 @@ namespace JalnoRex
 
 		public string PrintDeliver(string checkCode,string sFile2Save,string sURL) 
 		{
-			if (m_SessionCpartyMessage==null) {this.SessionCpartyOpen("");}
+			if (m_SessionCpartyMessage==null) {string sOpen=this.SessionCpartyOpen(""); if (m_SessionCpartyMessage==null) {return sOpen;}}
 
 			sURL = GetFullURL(sURL,"/print/deliver");
 

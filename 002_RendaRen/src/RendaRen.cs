@@ -70,7 +70,7 @@ namespace RendaRen
             string sCurl = string.Format("curl -X POST \"{0}\"", m_LastWebURL);
             foreach (String sKey in m_Client.Headers.AllKeys)
                 sCurl += Environment.NewLine + String.Format(" -H \"{0}: {1}\"", sKey, m_Client.Headers[sKey]);
-            sCurl += Environment.NewLine + String.Format(" -D \"{0}\"", sJSON);
+            sCurl += Environment.NewLine + String.Format(" -d \"{0}\"", sJSON);
             return sCurl;
         }
 
@@ -152,16 +152,21 @@ namespace RendaRen
                                 if (oCaptchaDialog == DialogResult.OK)
                                 {
                                     sResult = VerifyCaptcha("", oCaptchaFrm.VerifyCaptchaTx.Text);
+                                    if (sResult != "ERROR")
+                                        sResult = PrepareWithAutAndPost(Content_Type, sURL, json);
                                     break;
                                 }
                                 if(oCaptchaDialog == DialogResult.Retry)
                                 {
                                     sResult         = Auth_GetCaptcha("");
+                                    if (sResult == "ERROR")
+                                        break;
                                     m_CapchaReqResult = JsonConvert.DeserializeObject<CCapchaReqResult>(sResult);
                                     continue;
                                 }
                                 break;
                             }
+                            oCaptchaFrm.Dispose();
                             oCaptchaFrm = null;
                             GC.Collect();
                         }
@@ -364,9 +369,9 @@ namespace RendaRen
                     COTPResult oOTPResult = JsonConvert.DeserializeObject<COTPResult>(sResult);
                     if((oOTPResult != null) && (oOTPResult.data!=null)&&(oOTPResult.data[0]!=null)&&(oOTPResult.data[0].requestId!=null))
                     {
-                        NirooOTPForm oOTPForm = new NirooOTPForm();
-                        if(oOTPForm.ShowDialog() == DialogResult.OK)
-                            return Auth_VerifyOtp("", oOTPForm.OtpCodeTx.Text, oOTPResult.data[0].requestId);
+                        using (NirooOTPForm oOTPForm = new NirooOTPForm())
+                            if(oOTPForm.ShowDialog() == DialogResult.OK)
+                                return Auth_VerifyOtp("", oOTPForm.OtpCodeTx.Text, oOTPResult.data[0].requestId);
                     }
                 }
                 return sResult;
@@ -419,7 +424,7 @@ namespace RendaRen
         // auth/login      
         public string Auth_login(string sURL)
         {
-            string sJSON = "{\"username\":\"" + m_username + "\",\"password\":\"" + m_password + "\",\"cid\":" + m_cid + "}";
+            string sJSON = "{\"username\":" + JsonConvert.ToString(m_username) + ",\"password\":" + JsonConvert.ToString(m_password) + ",\"cid\":" + m_cid + "}";
             sURL = GetFullURL(sURL, "auth/login");
             PrepareWebClient("application/json");
             WebClientAddHeader("CLIENTID", m_clientId);
@@ -457,10 +462,13 @@ namespace RendaRen
                             if (oCaptchaDialog == DialogResult.Retry)
                             {
                                 sResult = Auth_GetCaptcha("");
+                                if (sResult == "ERROR")
+                                    break;
                                 continue;
                             }
                             break;
                         }
+                        oCaptchaFrm.Dispose();
                         oCaptchaFrm = null;
                         GC.Collect();
                     }
@@ -652,8 +660,9 @@ namespace RendaRen
             {
                 byte[] imgBuffer = Convert.FromBase64String(img64);
                 using (var ms = new MemoryStream(imgBuffer, 0, imgBuffer.Length))
+                using (var bm = new Bitmap(ms, true))
                 {
-                    return new Bitmap(ms, true);
+                    return new Bitmap(bm);
                 }
             }
             catch
@@ -675,6 +684,7 @@ namespace RendaRen
                 {
                     Bitmap bm = new Bitmap(ms, true);
                     bm.Save(sFileName);
+                    bm.Dispose();
                     return 1;
                 }
             }
@@ -1506,8 +1516,8 @@ namespace RendaRen
         {
             string sFileContentter = Convert.ToBase64String(File.ReadAllBytes(sfileName));
             sURL = GetFullURL(sURL, "v2/uploadMultiple");
-            string sJSON = "{\"multipartFile\":[\"" + sFileContentter + "\"],\"fileDetailModel\":{\"prescriptionUuid\":\"" + prescriptionUuid + "\",\"description\":\"" + description +
-                "\",\"prescribeServiceUuid\":\"" + prescribeServiceUuid + "\",\"documentTypeCode\":" + documentTypeCode + ",\"fileName\":[\"" + Path.GetFileName(sfileName) + "\"]}}";
+            string sJSON = "{\"multipartFile\":[\"" + sFileContentter + "\"],\"fileDetailModel\":{\"prescriptionUuid\":\"" + prescriptionUuid + "\",\"description\":" + JsonConvert.ToString(description) +
+                ",\"prescribeServiceUuid\":\"" + prescribeServiceUuid + "\",\"documentTypeCode\":" + documentTypeCode + ",\"fileName\":[" + JsonConvert.ToString(Path.GetFileName(sfileName)) + "]}}";
 
             sURL = GetFullURL(sURL, "v2/uploadMultiple");
             return PrepareWithAutAndPost("application/json", sURL, sJSON);

@@ -256,7 +256,10 @@ namespace QuateNor
             {
                 try
                 {
-                    ret = new StreamReader(m_LastError.Response.GetResponseStream()).ReadToEnd();
+                    using (StreamReader reader = new StreamReader(m_LastError.Response.GetResponseStream()))
+                    {
+                        ret = reader.ReadToEnd();
+                    }
                 }
                 catch
                 {
@@ -284,7 +287,7 @@ namespace QuateNor
                 }
 
             }
-            string sJson = "{\"username\":\"" + sUsername + "\",\"password\":\"" + sPassword + "\",\"SoftwareClientID\":\"" + sSoftwareClientID + "\",\"SoftwareClientSecret\":\"" + sSoftwareClientSecret + "\"}";
+            string sJson = "{\"username\":" + JsonConvert.ToString(sUsername) + ",\"password\":" + JsonConvert.ToString(sPassword) + ",\"SoftwareClientID\":\"" + sSoftwareClientID + "\",\"SoftwareClientSecret\":\"" + sSoftwareClientSecret + "\"}";
             m_sToken = this.SendJSON(sURL, "text/json", "POST", sJson);
             m_sToken = m_sToken.Substring(1, m_sToken.Length - 2);
             return m_sToken;
@@ -623,7 +626,7 @@ namespace QuateNor
                     sURL = m_sServiceURL + "/api/Epresc/PostReferedPresc";
                 }
             }
-            String sJsonInput = "{\"HeadId\":\"" + HeadId + "\",\"ReferReason\":\"" + ReferReason + "\"}";
+            String sJsonInput = "{\"HeadId\":\"" + HeadId + "\",\"ReferReason\":" + JsonConvert.ToString(ReferReason) + "}";
 
             PrepareWebClient("application/json");
             AddWebClientHeader("Authorization", m_sToken);
@@ -719,7 +722,7 @@ namespace QuateNor
             {
                 return "";
             }
-            if (m_NonElectronicResponse.resultClass[0] == null)
+            if ((m_NonElectronicResponse.resultClass.Length == 0) || (m_NonElectronicResponse.resultClass[0] == null))
             {
                 return "";
             }
@@ -1250,7 +1253,7 @@ namespace QuateNor
 
         public string GetLastError()
         {
-            return m_LastError.ToString();
+            return m_LastError == null ? "" : m_LastError.ToString();
         }
 
         public string PreCheckElectronicPresc_AddToItem(Int32 Idx, string electronicPrescDetail, string drugCode, string phaDrugPrice, string requestedCount, string barcodesList, string drugIrc)
