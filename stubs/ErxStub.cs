@@ -129,10 +129,6 @@ namespace Stubs
             if ((string)p["otp"] == null || (string)p["otp"] != r.Field("otp"))
                 throw Refuse(400, "two-step code is wrong");
             p.Remove("otp");
-            // the checked session goes on under a new id
-            m_CpartySessions.Remove(id);
-            id = NewId("CS");
-            m_CpartySessions[id] = p;
             m_Usable[id] = true;
             return Ok(CpartyInfo(id, p));
         }

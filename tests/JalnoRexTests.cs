@@ -95,7 +95,7 @@ public class JalnoRexTests : IDisposable
         JalnoRexDLL lib = Lib("pharm2", "pass2");
         Person.Answers(Person.Press(DialogResult.OK, "OtpCodeTx", () => m_Stub.LastOtp));
         string reply = lib.SessionCpartyOpen("");
-        Assert.Contains("تایید احراز هویت دو مرحله ای", lib.GetSessionCpartyJSON());
+        Assert.Contains("تایید احراز هویت دو مرحله ای", reply);
         Assert.Equal(lib.GetSessionCpartyID(), Lib("pharm2", "pass2").SetSessionCpartyJSON(reply));
         Assert.StartsWith("CZ", Open(lib));
     }
@@ -109,6 +109,8 @@ public class JalnoRexTests : IDisposable
         Person.Answers(Person.Press(button, "OtpCodeTx", () => "1"));
         Assert.Contains("خطا در احراز هویت دو مرحله ای", lib.SessionCpartyOpen(""));
         Assert.Contains("pharmacy session is not open", lib.SessionCitizenOpen(Patient, "", ""));
+        lib.SessionCpartyOtpCheck(m_Stub.LastOtp);
+        Assert.StartsWith("CZ", Open(lib));
     }
 
     [Fact]
