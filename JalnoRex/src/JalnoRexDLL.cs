@@ -350,8 +350,8 @@ namespace JalnoRex
 	
 		public string SessionCpartyOpen(string sURL) 
 		{
-			string EngYeaBac;	//having persian ya or not this is just guessing not perfect
-			EngYeaBac= m_cpartyUsername.Replace('ي','ی');
+			string sPersianYaUsername;	//having persian ya or not this is just guessing not perfect
+			sPersianYaUsername= m_cpartyUsername.Replace('ي','ی');
 			
 			if (m_TokenMsg==null) {string sToken=this.TokenFetch(""); if (m_TokenMsg==null) {return sToken;}}
 			if (m_TokenMsg.info==null) {this.TokenFetch("");}
@@ -392,7 +392,7 @@ namespace JalnoRex
 					if (n.ShowDialog() != DialogResult.OK)
 					{
 						m_SessionCpartyMessage.resMessage= m_SessionCpartyMessage.resMessage + " . خطا در احراز هویت دو مرحله ای";
-						return JsonConvert.SerializeObject(m_SessionCpartyMessage);;
+						return JsonConvert.SerializeObject(m_SessionCpartyMessage);
 					}
 
 					this.SessionCpartyOtpCheck(n.OtpCodeTx.Text);
@@ -415,9 +415,9 @@ namespace JalnoRex
 			}
 			else 
 			{
-				if (m_cpartyUsername!=EngYeaBac) 
+				if (m_cpartyUsername!=sPersianYaUsername) 
 				{
-					m_cpartyUsername=EngYeaBac;
+					m_cpartyUsername=sPersianYaUsername;
 					return SessionCpartyOpen(sURL);
 				}
 				else 
@@ -905,111 +905,111 @@ namespace JalnoRex
 
 		public string CheckRes_Calculated(string sSubscriptionCheckDeliverMessage)
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.priceInfo==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.priceInfo.calculated==null) {return "";}
-			return 	 	JsonConvert.SerializeObject(m_CurSubscriptionCheckDeliverMessage.info.priceInfo.calculated);
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.priceInfo==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.priceInfo.calculated==null) {return "";}
+			return 	 	JsonConvert.SerializeObject(CurSubscriptionCheckDeliverMessage.info.priceInfo.calculated);
 		}
 
 
 		public string CheckRes_TariffInfo(string sSubscriptionCheckDeliverMessage)
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.priceInfo==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.priceInfo.tariffInfo==null) {return "";}
-			return 	 	JsonConvert.SerializeObject(m_CurSubscriptionCheckDeliverMessage.info.priceInfo.tariffInfo);
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.priceInfo==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.priceInfo.tariffInfo==null) {return "";}
+			return 	 	JsonConvert.SerializeObject(CurSubscriptionCheckDeliverMessage.info.priceInfo.tariffInfo);
 		}
 
 		public string CheckRes_SnakeMessages(string sSubscriptionCheckDeliverMessage) 
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.message==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.message.snackMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.message.snackMessage.Length==0) {return "";}
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.message==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.message.snackMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.message.snackMessage.Length==0) {return "";}
 
 			string res;
 			res="";
 
-			for(int i=0;i<m_CurSubscriptionCheckDeliverMessage.info.message.snackMessage.Length;i++) 
+			for(int i=0;i<CurSubscriptionCheckDeliverMessage.info.message.snackMessage.Length;i++) 
 			{
-				res = res + Environment.NewLine + "[" + m_CurSubscriptionCheckDeliverMessage.info.message.snackMessage[i].type + "]" + m_CurSubscriptionCheckDeliverMessage.info.message.snackMessage[i].text;
+				res = res + Environment.NewLine + "[" + CurSubscriptionCheckDeliverMessage.info.message.snackMessage[i].type + "]" + CurSubscriptionCheckDeliverMessage.info.message.snackMessage[i].text;
 			}
 
 			return res;
 		}
 		public string CheckRes_InfoMessages(string sSubscriptionCheckDeliverMessage) 
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.message==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.message.infoMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.message.infoMessage.Length==0) {return "";}
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.message==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.message.infoMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.message.infoMessage.Length==0) {return "";}
 
 			string res;
 			res="";
 
-			for(int i=0;i<m_CurSubscriptionCheckDeliverMessage.info.message.infoMessage.Length;i++) 
+			for(int i=0;i<CurSubscriptionCheckDeliverMessage.info.message.infoMessage.Length;i++) 
 			{
-				res = res + Environment.NewLine + "[" + m_CurSubscriptionCheckDeliverMessage.info.message.infoMessage[i].type + "]" + m_CurSubscriptionCheckDeliverMessage.info.message.infoMessage[i].text;
+				res = res + Environment.NewLine + "[" + CurSubscriptionCheckDeliverMessage.info.message.infoMessage[i].type + "]" + CurSubscriptionCheckDeliverMessage.info.message.infoMessage[i].text;
 			}
 			return res;
 		}
 
 		public string CheckRes_PriceInfoMessages(string sSubscriptionCheckDeliverMessage) 
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.priceInfo==null) {return "";}
-			return 	 	JsonConvert.SerializeObject(m_CurSubscriptionCheckDeliverMessage.info.priceInfo);
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.priceInfo==null) {return "";}
+			return 	 	JsonConvert.SerializeObject(CurSubscriptionCheckDeliverMessage.info.priceInfo);
 		}
 
 		public string CheckRes_IsAllowed(string sSubscriptionCheckDeliverMessage) 
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			return 	 	m_CurSubscriptionCheckDeliverMessage.info.isAllowed.ToString();
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			return 	 	CurSubscriptionCheckDeliverMessage.info.isAllowed.ToString();
 		}
 
 		public string CheckRes_HasContract(string sSubscriptionCheckDeliverMessage) 
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info.hasContract==null) {return "";}
-			return 	 	m_CurSubscriptionCheckDeliverMessage.info.hasContract.ToString();
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info.hasContract==null) {return "";}
+			return 	 	CurSubscriptionCheckDeliverMessage.info.hasContract.ToString();
 		}
 
 		public string CheckRes_ShouldSendToEsalat(string sSubscriptionCheckDeliverMessage) 
 		{
-			CSalamatSubscriptionCheckDeliverMessage m_CurSubscriptionCheckDeliverMessage;
-			m_CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
+			CSalamatSubscriptionCheckDeliverMessage CurSubscriptionCheckDeliverMessage;
+			CurSubscriptionCheckDeliverMessage=JsonConvert.DeserializeObject<CSalamatSubscriptionCheckDeliverMessage>(sSubscriptionCheckDeliverMessage);
 
-			if (m_CurSubscriptionCheckDeliverMessage==null) {return "";}
-			if (m_CurSubscriptionCheckDeliverMessage.info==null) {return "";}
-			return 	 	m_CurSubscriptionCheckDeliverMessage.info.shouldSendToEsalat.ToString();
+			if (CurSubscriptionCheckDeliverMessage==null) {return "";}
+			if (CurSubscriptionCheckDeliverMessage.info==null) {return "";}
+			return 	 	CurSubscriptionCheckDeliverMessage.info.shouldSendToEsalat.ToString();
 		}
 
 		public string SubscriptionCheckDeliverPrice(	string citizenSessionId,
@@ -1222,38 +1222,38 @@ namespace JalnoRex
 
 		public string PrescriptionDeliver_SnakeMessages(string SendPresMessageJSON) 
 		{
-			CSalamatPrescriptionDeliverMessage m_SendPresMessage;
-			m_SendPresMessage= JsonConvert.DeserializeObject<CSalamatPrescriptionDeliverMessage>(SendPresMessageJSON);
+			CSalamatPrescriptionDeliverMessage SendPresMessage;
+			SendPresMessage= JsonConvert.DeserializeObject<CSalamatPrescriptionDeliverMessage>(SendPresMessageJSON);
 
-			if (m_SendPresMessage==null) {return "";}
-			if (m_SendPresMessage.info==null) {return "";}
-			if (m_SendPresMessage.info.message==null) {return "";}
-			if (m_SendPresMessage.info.message.snackMessage==null) {return "";}
+			if (SendPresMessage==null) {return "";}
+			if (SendPresMessage.info==null) {return "";}
+			if (SendPresMessage.info.message==null) {return "";}
+			if (SendPresMessage.info.message.snackMessage==null) {return "";}
 
 			string res;
 			res="";
-			for(int i=0;i<m_SendPresMessage.info.message.snackMessage.Length;i++) 
+			for(int i=0;i<SendPresMessage.info.message.snackMessage.Length;i++) 
 			{
-				res=res + Environment.NewLine + "[" +	m_SendPresMessage.info.message.snackMessage[i].type + "]" + m_SendPresMessage.info.message.snackMessage[i].text;
+				res=res + Environment.NewLine + "[" +	SendPresMessage.info.message.snackMessage[i].type + "]" + SendPresMessage.info.message.snackMessage[i].text;
 			}
 
 			return res;
 		}
 		public string PrescriptionDeliver_InfoMessages(string SendPresMessageJSON) 
 		{
-			CSalamatPrescriptionDeliverMessage m_SendPresMessage;
-			m_SendPresMessage= JsonConvert.DeserializeObject<CSalamatPrescriptionDeliverMessage>(SendPresMessageJSON);
+			CSalamatPrescriptionDeliverMessage SendPresMessage;
+			SendPresMessage= JsonConvert.DeserializeObject<CSalamatPrescriptionDeliverMessage>(SendPresMessageJSON);
 
-			if (m_SendPresMessage==null) {return "";}
-			if (m_SendPresMessage.info==null) {return "";}
-			if (m_SendPresMessage.info.message==null) {return "";}
-			if (m_SendPresMessage.info.message.infoMessage==null) {return "";}
+			if (SendPresMessage==null) {return "";}
+			if (SendPresMessage.info==null) {return "";}
+			if (SendPresMessage.info.message==null) {return "";}
+			if (SendPresMessage.info.message.infoMessage==null) {return "";}
 
 			string res;
 			res="";
-			for(int i=0;i<m_SendPresMessage.info.message.infoMessage.Length;i++) 
+			for(int i=0;i<SendPresMessage.info.message.infoMessage.Length;i++) 
 			{
-				res=res + Environment.NewLine + "[" +	m_SendPresMessage.info.message.infoMessage[i].type + "]" + m_SendPresMessage.info.message.infoMessage[i].text;
+				res=res + Environment.NewLine + "[" +	SendPresMessage.info.message.infoMessage[i].type + "]" + SendPresMessage.info.message.infoMessage[i].text;
 			}
 
 			return res;
