@@ -86,7 +86,7 @@ namespace QuateNor
             using (var streamReader = new StreamReader(httpWebRequest.GetResponse()
                 .GetResponseStream()))
             {
-                return streamReader.ReadToEnd().ToString();
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -202,9 +202,9 @@ namespace QuateNor
                     ret = m_Client.DownloadString(sURL);
                 }
             }
-            catch (WebException x0)
+            catch (WebException ex)
             {
-                m_LastError = x0;
+                m_LastError = ex;
                 ret = "ERROR";
             }
             return ret;
@@ -231,9 +231,9 @@ namespace QuateNor
                     ret = m_Client.UploadString(sURL, sData);
                 }
             }
-            catch (WebException x0)
+            catch (WebException ex)
             {
-                m_LastError = x0;
+                m_LastError = ex;
                 ret = "ERROR";
             }
             return ret;

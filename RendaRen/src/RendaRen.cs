@@ -91,7 +91,6 @@ namespace RendaRen
                     StreamReader stream1 = new StreamReader(m_LastError.Response.GetResponseStream());
                     sResult = stream1.ReadToEnd();
                     stream1.Dispose();
-                    stream1.Close();
                     m_LastErrorStr = sResult;
                 }
                 catch
@@ -411,7 +410,6 @@ namespace RendaRen
             try
             {
                 // try to deserialize to see if this is good token structure
-                CTokenResult x = JsonConvert.DeserializeObject<CTokenResult>(sTokenJSON);
                 m_TokenResult = JsonConvert.DeserializeObject<CTokenResult>(sTokenJSON);
                 return 1;
             }
@@ -651,7 +649,7 @@ namespace RendaRen
                 else
                     sAllItemDes = sAllItemDes + seperator + Eligible_GetDiseasesItemDes(Idx);
             }
-            return sAllItemDes.ToString();
+            return sAllItemDes;
         }
 
         private Bitmap Str2Bitmap(string img64)
@@ -785,15 +783,8 @@ namespace RendaRen
                 {
                     m_PrescribeItemsList = JsonConvert.DeserializeObject<CPrescribeItemsList>(sResult);
                 }
-                catch (Exception)
+                catch
                 {
-                    try
-                    {
-                        m_PrescribeItemsList = JsonConvert.DeserializeObject<CPrescribeItemsList>(sResult);
-                    }
-                    catch
-                    {
-                    }
                 }
             }
             return sResult;
@@ -990,7 +981,6 @@ namespace RendaRen
             m_RegisterInitialPaperPrescriptionParam.medicalSystemType = medicalSystemType;
             m_RegisterInitialPaperPrescriptionParam.noTechnicalManager = noTechnicalManager;
             m_RegisterInitialPaperPrescriptionParam.noTechnicalManagerType = noTechnicalManagerType;
-            m_RegisterInitialPaperPrescriptionParam.mobile = mobile;
             m_RegisterInitialPaperPrescriptionParam.mobile = mobile;
             m_RegisterInitialPaperPrescriptionParam.prescribeDate = prescribeDate;
             m_RegisterInitialPaperPrescriptionParam.specialty = specialty;
@@ -1514,12 +1504,11 @@ namespace RendaRen
         // api/v2/uploadMultiple
         public string uploadMultiple(string sURL, string prescriptionUuid, string description, string prescribeServiceUuid, int documentTypeCode, string sfileName)
         {
-            string sFileContentter = Convert.ToBase64String(File.ReadAllBytes(sfileName));
+            string sFileContent = Convert.ToBase64String(File.ReadAllBytes(sfileName));
             sURL = GetFullURL(sURL, "v2/uploadMultiple");
-            string sJSON = "{\"multipartFile\":[\"" + sFileContentter + "\"],\"fileDetailModel\":{\"prescriptionUuid\":\"" + prescriptionUuid + "\",\"description\":" + JsonConvert.ToString(description) +
+            string sJSON = "{\"multipartFile\":[\"" + sFileContent + "\"],\"fileDetailModel\":{\"prescriptionUuid\":\"" + prescriptionUuid + "\",\"description\":" + JsonConvert.ToString(description) +
                 ",\"prescribeServiceUuid\":\"" + prescribeServiceUuid + "\",\"documentTypeCode\":" + documentTypeCode + ",\"fileName\":[" + JsonConvert.ToString(Path.GetFileName(sfileName)) + "]}}";
 
-            sURL = GetFullURL(sURL, "v2/uploadMultiple");
             return PrepareWithAutAndPost("application/json", sURL, sJSON);
         }
 
