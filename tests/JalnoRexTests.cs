@@ -57,7 +57,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J1_TokenIsFetchedAndCanBeSetAgain()
+    public void TokenIsFetchedAndCanBeSetAgain()
     {
         JalnoRexDLL lib = Lib();
         string token = lib.TokenFetch("");
@@ -67,7 +67,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J1_WrongTerminalPasswordGetsNoToken()
+    public void WrongTerminalPasswordGetsNoToken()
     {
         JalnoRexDLL lib = Lib(terminalPassword: "bad");
         Assert.Contains("terminal, username or password is wrong", lib.TokenFetch(""));
@@ -76,7 +76,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J2_PharmacySessionCarriesThePharmacyData()
+    public void PharmacySessionCarriesThePharmacyData()
     {
         JalnoRexDLL lib = Lib();
         lib.SessionCpartyOpen("");
@@ -90,7 +90,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J2_TwoStepSignInTakesTheSentCode()
+    public void TwoStepSignInTakesTheSentCode()
     {
         JalnoRexDLL lib = Lib("pharm2", "pass2");
         Person.Answers(Person.Press(DialogResult.OK, "OtpCodeTx", () => m_Stub.LastOtp));
@@ -103,7 +103,7 @@ public class JalnoRexTests : IDisposable
     [Theory]
     [InlineData(DialogResult.OK)]
     [InlineData(DialogResult.Cancel)]
-    public void J2_WrongOrCancelledTwoStepCodeLeavesTheSessionClosed(DialogResult button)
+    public void WrongOrCancelledTwoStepCodeLeavesTheSessionClosed(DialogResult button)
     {
         JalnoRexDLL lib = Lib("pharm2", "pass2");
         Person.Answers(Person.Press(button, "OtpCodeTx", () => "1"));
@@ -114,7 +114,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J3_PatientSessionSavesThePhoto()
+    public void PatientSessionSavesThePhoto()
     {
         JalnoRexDLL lib = Lib();
         string file = Temp(".png");
@@ -129,7 +129,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J4_CellphoneChangeIsKept()
+    public void CellphoneChangeIsKept()
     {
         JalnoRexDLL lib = Lib();
         lib.CitizenCellphoneChange(Open(lib), "09129999999", "");
@@ -137,7 +137,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J5_PrescriptionByPrintCodeListsItsItems()
+    public void PrescriptionByPrintCodeListsItsItems()
     {
         JalnoRexDLL lib = Lib();
         lib.PrescriptionFetchPrintcode(Open(lib), "P100", "");
@@ -149,7 +149,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J6_CheckDeliverPricesAnAllowedItem()
+    public void CheckDeliverPricesAnAllowedItem()
     {
         JalnoRexDLL lib = Lib();
         string reply = Check(lib, Open(lib), 2);
@@ -166,7 +166,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J6_ItemOverWhatIsLeftIsNotAllowed()
+    public void ItemOverWhatIsLeftIsNotAllowed()
     {
         JalnoRexDLL lib = Lib();
         string reply = Check(lib, Open(lib), 4);
@@ -175,7 +175,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J6_RefusedCheckHandsBackTheReason()
+    public void RefusedCheckHandsBackTheReason()
     {
         JalnoRexDLL lib = Lib();
         string reply = lib.SubscriptionCheckDeliver(Open(lib), "T100", 1, "IRC9", "drug", "", "", "", 1, false, "", "", "");
@@ -185,7 +185,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J7_CheckIsPricedAgainWithTheBasePriceGiven()
+    public void CheckIsPricedAgainWithTheBasePriceGiven()
     {
         JalnoRexDLL lib = Lib();
         string citizen = Open(lib);
@@ -194,7 +194,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J8_UnitIdIsLookedUpAndReactivated()
+    public void UnitIdIsLookedUpAndReactivated()
     {
         JalnoRexDLL lib = Lib();
         string citizen = Open(lib);
@@ -207,7 +207,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J9_DeliveryIsConfirmedAndShowsInThePrescription()
+    public void DeliveryIsConfirmedAndShowsInThePrescription()
     {
         JalnoRexDLL lib = Lib();
         string citizen = Open(lib);
@@ -226,7 +226,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J9_ConfirmOverWhatIsLeftIsRefused()
+    public void ConfirmOverWhatIsLeftIsRefused()
     {
         JalnoRexDLL lib = Lib();
         string citizen = Open(lib);
@@ -240,7 +240,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J10_DeletedDeliveryIsTakenBack()
+    public void DeletedDeliveryIsTakenBack()
     {
         JalnoRexDLL lib = Lib();
         string citizen = Open(lib);
@@ -252,7 +252,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J11_PastDeliveriesAreFoundByPatientAndDate()
+    public void PastDeliveriesAreFoundByPatientAndDate()
     {
         JalnoRexDLL lib = Lib();
         string check = Deliver(lib, Open(lib));
@@ -264,7 +264,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J12_ProductsOfAGenericCode()
+    public void ProductsOfAGenericCode()
     {
         JalnoRexDLL lib = Lib();
         lib.ProductSearchIrcGeneric(Open(lib), "G10", "");
@@ -274,7 +274,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J13_QuickSearchHonoursTheMaximum()
+    public void QuickSearchHonoursTheMaximum()
     {
         JalnoRexDLL lib = Lib();
         string citizen = Open(lib);
@@ -286,7 +286,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J14_PrintedDeliveryIsWrittenToTheFile()
+    public void PrintedDeliveryIsWrittenToTheFile()
     {
         JalnoRexDLL lib = Lib();
         string check = Deliver(lib, Open(lib));
@@ -296,7 +296,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void J15_RawCallsKeepTheLastCallAndTheErrorBody()
+    public void RawCallsKeepTheLastCallAndTheErrorBody()
     {
         JalnoRexDLL lib = Lib();
         string url = m_Stub.Url + "auth/token/fetch";
@@ -311,7 +311,7 @@ public class JalnoRexTests : IDisposable
     }
 
     [Fact]
-    public void W1_CallsThroughTheWrapperGiveTheSameResult()
+    public void CallsThroughTheWrapperGiveTheSameResult()
     {
         WrapperStub wrapper = (WrapperStub)new WrapperStub().Start(0);
         JalnoRexDLL lib = Lib();

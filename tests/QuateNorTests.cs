@@ -38,7 +38,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q1_TokenIsUnquotedAndKept()
+    public void TokenIsUnquotedAndKept()
     {
         QuateNorDLL lib = Lib();
         Assert.Equal(32, lib.Token.Length);
@@ -46,7 +46,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q2_PatientsPrescriptionsAreListed()
+    public void PatientsPrescriptionsAreListed()
     {
         QuateNorDLL lib = Lib();
         lib.GetHeadPrescs("", Patient);
@@ -60,7 +60,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q3_DrugsOfAPrescription()
+    public void DrugsOfAPrescription()
     {
         QuateNorDLL lib = Lib();
         Assert.Equal(10, Available(lib, m_Stub.Url, "H100"));
@@ -69,7 +69,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q4_Entitlement()
+    public void Entitlement()
     {
         QuateNorDLL lib = Lib();
         Assert.Contains("\"HasHealthDeserve\":\"1\"", lib.GetDeserveInfo_PatientInfo("", Patient));
@@ -77,7 +77,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q5_BaseData()
+    public void BaseData()
     {
         QuateNorDLL lib = Lib();
         Assert.Equal(2, lib.GetDrugAmountCount(""));
@@ -89,7 +89,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q6_PreCheckReportsProblemsAndWarnings()
+    public void PreCheckReportsProblemsAndWarnings()
     {
         QuateNorDLL lib = Lib();
         lib.PreCheckElectronicPresc_Prepare("ph1", "H100", Patient, "", 2);
@@ -110,7 +110,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q7_SubmissionIsPricedAndLowersWhatIsLeft()
+    public void SubmissionIsPricedAndLowersWhatIsLeft()
     {
         QuateNorDLL lib = Lib();
         Submit(lib, "H100", "D10", "4", "1400");
@@ -130,7 +130,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q8_SubmissionWithWarningsIsCommittedByItsTemporaryCode()
+    public void SubmissionWithWarningsIsCommittedByItsTemporaryCode()
     {
         QuateNorDLL lib = Lib();
         string reply = Submit(lib, "H100", "D10", "2", "1600");
@@ -145,7 +145,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q9_ReferredPrescriptionShowsItsReason()
+    public void ReferredPrescriptionShowsItsReason()
     {
         QuateNorDLL lib = Lib();
         lib.PostReferedPresc("", "H100", "needs a specialist");
@@ -157,7 +157,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q10_PaperPrescriptionGetsAHeadIdOrErrors()
+    public void PaperPrescriptionGetsAHeadIdOrErrors()
     {
         QuateNorDLL lib = Lib();
         lib.PrepareNonElectronicPresc(Patient, "D1", "09123333333", "S1", "2026-12-10", 1);
@@ -180,7 +180,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q11_BarcodeIsReservedAndReactivated()
+    public void BarcodeIsReservedAndReactivated()
     {
         QuateNorDLL lib = Lib();
         Assert.Contains("\"Status\":\"reserved\"", lib.BarcodeInquiry("", "D20", "1", "B1", "H100"));
@@ -191,7 +191,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q12_RemovedSubmissionGivesBackWhatWasLeft()
+    public void RemovedSubmissionGivesBackWhatWasLeft()
     {
         QuateNorDLL lib = Lib();
         string id = (string)JObject.Parse(Submit(lib, "H100", "D10", "4", "1400"))["resultClass"]["RequestId"];
@@ -201,7 +201,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q13_DrugNeedingACodeTakesTheSentOne()
+    public void DrugNeedingACodeTakesTheSentOne()
     {
         QuateNorDLL lib = Lib();
         Assert.Contains("is not the patient's", lib.PostDrugOtp("", "09120000000", "H200"));
@@ -213,7 +213,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void Q14_RawCallsKeepTheLastUploadAndTheError()
+    public void RawCallsKeepTheLastUploadAndTheError()
     {
         QuateNorDLL lib = Lib();
         lib.PrepareWebClient("application/json");
@@ -231,7 +231,7 @@ public class QuateNorTests : IDisposable
     }
 
     [Fact]
-    public void W1_CallsThroughTheWrapperGiveTheSameResult()
+    public void CallsThroughTheWrapperGiveTheSameResult()
     {
         WrapperStub wrapper = (WrapperStub)new WrapperStub().Start(0);
         QuateNorDLL lib = Lib();

@@ -51,7 +51,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R1_SignInIssuesATokenThatCanBeSetAgain()
+    public void SignInIssuesATokenThatCanBeSetAgain()
     {
         Gateway lib = Lib();
         string reply = lib.Auth_login("");
@@ -71,7 +71,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R1_CaptchaSignInTakesTheCodeOfTheNewPicture()
+    public void CaptchaSignInTakesTheCodeOfTheNewPicture()
     {
         Gateway lib = Lib("user2", "pass2");
         string first = null;
@@ -85,7 +85,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R1_WrongCaptchaCodeIsRefused()
+    public void WrongCaptchaCodeIsRefused()
     {
         Gateway lib = Lib("user2", "pass2");
         Person.Answers(Person.Press(DialogResult.OK, "VerifyCaptchaTx", () => "1"));
@@ -95,7 +95,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R1_CaptchaThatCannotBeFetchedAgainEndsTheSignIn()
+    public void CaptchaThatCannotBeFetchedAgainEndsTheSignIn()
     {
         Gateway lib = Lib("user2", "pass2");
         Person.Answers(f => { m_Stub.Stop(); Person.Press(DialogResult.Retry)(f); });
@@ -103,7 +103,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R2_SignInBySmsCode()
+    public void SignInBySmsCode()
     {
         Gateway lib = Lib();
         Person.Answers(Person.Press(DialogResult.OK, "OtpCodeTx", () => m_Stub.LastOtp));
@@ -113,7 +113,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R3_FreshTokenReplacesTheOldOne()
+    public void FreshTokenReplacesTheOldOne()
     {
         Gateway lib = SignedIn();
         string old = lib.GetCurAccessToken();
@@ -127,7 +127,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R4_CaptchaOnASignedInCallIsAnsweredThenCallsGoOn()
+    public void CaptchaOnASignedInCallIsAnsweredThenCallsGoOn()
     {
         Gateway lib = Lib("user2", "pass2");
         Person.Answers(Person.Press(DialogResult.OK, "VerifyCaptchaTx", () => m_Stub.LastCaptcha));
@@ -146,7 +146,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R5_EligibilityGivesDiseasesAndPhoto()
+    public void EligibilityGivesDiseasesAndPhoto()
     {
         Gateway lib = SignedIn();
         lib.Eligible("", Patient);
@@ -164,7 +164,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R6_TechnicalManagers()
+    public void TechnicalManagers()
     {
         Gateway lib = SignedIn();
         lib.technicalManagerList("");
@@ -173,7 +173,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R7_PrescribedItemsWithTheirBulks()
+    public void PrescribedItemsWithTheirBulks()
     {
         Gateway lib = SignedIn();
         Assert.Equal(4, Remaining(lib, 0));
@@ -185,7 +185,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R8_RegistrationAnswersPerItemAndKeepsTheAccepted()
+    public void RegistrationAnswersPerItemAndKeepsTheAccepted()
     {
         Gateway lib = SignedIn();
         Register(lib);
@@ -198,7 +198,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R9_PaperRegistrationChecksTheServices()
+    public void PaperRegistrationChecksTheServices()
     {
         Gateway lib = SignedIn();
         lib.registerInitialPaperPrescription_Prepare(2);
@@ -212,7 +212,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R10_PresentationIsConfirmed()
+    public void PresentationIsConfirmed()
     {
         Gateway lib = SignedIn();
         Register(lib);
@@ -223,7 +223,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R11_DeletedPresentationGivesBackWhatWasLeft()
+    public void DeletedPresentationGivesBackWhatWasLeft()
     {
         Gateway lib = SignedIn();
         Register(lib);
@@ -233,7 +233,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R12_BarcodeIsReservedAndFreed()
+    public void BarcodeIsReservedAndFreed()
     {
         Gateway lib = SignedIn();
         string presentation = (string)JObject.Parse(Register(lib))["data"][0]["presentationUuid"];
@@ -247,7 +247,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R13_CodeIsConvertedBetweenTerminologies()
+    public void CodeIsConvertedBetweenTerminologies()
     {
         Gateway lib = SignedIn();
         lib.convertByTerminology("", "C10", "IRC", "GTIN");
@@ -256,7 +256,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R14_PrintedPresentationIsWrittenToTheFile()
+    public void PrintedPresentationIsWrittenToTheFile()
     {
         Gateway lib = SignedIn();
         Register(lib);
@@ -266,7 +266,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R15_EditChangesTheCountWithinWhatIsLeft()
+    public void EditChangesTheCountWithinWhatIsLeft()
     {
         Gateway lib = SignedIn();
         Register(lib);
@@ -282,7 +282,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R16_ServiceListsByTypePageAndCode()
+    public void ServiceListsByTypePageAndCode()
     {
         Gateway lib = SignedIn();
         lib.getAllServiceListByType("", 1, "1");
@@ -297,7 +297,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R17_ConsumptionsByShape()
+    public void ConsumptionsByShape()
     {
         Gateway lib = SignedIn();
         lib.getAllConsumptionListByShape("", "TAB");
@@ -309,7 +309,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R18_DocumentsAreUploadedListedAndDeleted()
+    public void DocumentsAreUploadedListedAndDeleted()
     {
         Gateway lib = SignedIn();
         string file = Temp(".txt");
@@ -330,7 +330,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R19_DoctorsAndSpecialities()
+    public void DoctorsAndSpecialities()
     {
         Gateway lib = SignedIn();
         Assert.Contains("Jafari", lib.inquiryDoctor("", "M100", "1"));
@@ -344,7 +344,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R20_HistoryListsPresentationsAndTheirItems()
+    public void HistoryListsPresentationsAndTheirItems()
     {
         Gateway lib = SignedIn();
         string presentation = (string)JObject.Parse(Register(lib))["data"][0]["presentationUuid"];
@@ -362,7 +362,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void R21_DiagnosticsKeepTheLastCall()
+    public void DiagnosticsKeepTheLastCall()
     {
         Gateway lib = SignedIn();
         string reply = lib.Eligible("", Patient);
@@ -373,7 +373,7 @@ public class RendaRenTests : IDisposable
     }
 
     [Fact]
-    public void W1_CallsThroughTheWrapperGiveTheSameResult()
+    public void CallsThroughTheWrapperGiveTheSameResult()
     {
         WrapperStub wrapper = (WrapperStub)new WrapperStub().Start(0);
         Gateway lib = Lib();
